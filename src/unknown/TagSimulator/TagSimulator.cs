@@ -22,7 +22,7 @@ namespace TagSimulator
 		private System.Windows.Forms.ColumnHeader Value;
 		private System.ComponentModel.IContainer components;
 		private ArrayList accessNames = new ArrayList();
-		private Hashtable tags = new Hashtable();
+		private Hashtable tags = new Hashtable( StringComparer.OrdinalIgnoreCase );
 
 		public TagSimulatorMain()
 		{
