@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.Common;
+using ETS.Core.DataObjects;
+using ETS.Core.Db;
 using ETS.Core.Enums;
 using ETS.Core.Strings;
 
@@ -94,12 +96,12 @@ namespace ETS.Core.DataObjects.Collections
 	{
 		public DataTags( string format, params object[] args )
 		{
-			using( DbConnection connection = ETS.Core.Db.Database.Open() )
-			using( IDataReader reader = ETS.Core.Db.Database.CreateCommand( connection, string.Format( format, args ) ).ExecuteReader() )
+			using( DbConnection connection = Database.Open() )
+			using( IDataReader reader = Database.CreateCommand( connection, string.Format( format, args ) ).ExecuteReader() )
 			{
 				while( reader.Read() )
 				{
-					this.InnerList.Add( new ETS.Core.DataObjects.DataTag( reader ) );
+					this.InnerList.Add( new DataTag( reader ) );
 				}
 			}
 		}
