@@ -1,5 +1,5 @@
 MCS = mcs -sdk:4.8 -nologo
-SRC = src/unknown
+SRC = src
 APP = bin/ETS.Core.dll bin/SqlServerStandIn.dll bin/TagSimulator.exe bin/TagSimulator.exe.config bin/TagSimulator.xml bin/TrakSYS.db
 
 all: $(APP)
