@@ -180,7 +180,7 @@ namespace TagSimulator
 						tagItem.DataType = dataTag.DataType;
 						if( tagItem.IsCounter )
 						{
-							if( tagItem.DataType.ToString() == "Integer" )
+							if( tagItem.DataType == ETS.Core.Enums.DataType.Integer )
 							{
 								if( DateTime.Now.Ticks > tagItem.NextIncrementDateTime.Ticks )
 								{
