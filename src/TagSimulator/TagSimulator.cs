@@ -254,7 +254,7 @@ namespace TagSimulator
 		public int IncrementReset = -1;
 		public int ListViewIndex = -1;
 
-		public ETS.Core.Enums.DataType DataType = default( ETS.Core.Enums.DataType );
+		public ETS.Core.Enums.DataType DataType;
 		public string Value = "0";
 		public DateTime NextIncrementDateTime = DateTime.Now;
 
@@ -379,9 +379,7 @@ namespace TagSimulator
 
 		private void buttonOk_Click(object sender, System.EventArgs e)
 		{
-			string value = "";
-				
-			value = this.textTagValue.Text;
+			string value = this.textTagValue.Text;
 
 			bool valid = true;
 
